@@ -43,12 +43,12 @@ namespace FlaxClient
         /// <summary>
         /// URL address of backend API.
         /// </summary>
-        public static readonly string BackendUrl = "https://api.launcher.example";
+        public static readonly string BackendUrl = Environment.GetEnvironmentVariable("FLAX_BACKEND_URL") ?? "https://api.launcher.example";
 
         /// <summary>
         /// URL address of frontend website.
         /// </summary>
-        public static readonly string FrontendUrl = "https://store.launcher.example";
+        public static readonly string FrontendUrl = Environment.GetEnvironmentVariable("FLAX_FRONTEND_URL") ?? "https://store.launcher.example";
 
         /// <summary>
         /// True if engine downloading feature requires the login.

@@ -102,8 +102,10 @@ namespace FlaxClient
                 new NewsPage(this),
                 new StorePage(this),
                 new LearnPage(this),
+                new CommunityPage(this),
                 new EnginePage(this),
                 new ProjectsPage(this),
+                new LibraryPage(this),
             };
             Login = new LoginPage(this);
 

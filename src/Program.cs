@@ -16,10 +16,11 @@ namespace FlaxClient
         static bool IsMutexUsed(string name)
         {
             bool createdNew;
-            using (new Mutex(true, name, out createdNew))
+            using (var mutex = new Mutex(true, name, out createdNew))
             {
                 if (!createdNew)
                     return true;
+                mutex.ReleaseMutex();
             }
             return false;
         }

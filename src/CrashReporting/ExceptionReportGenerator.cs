@@ -103,7 +103,7 @@ namespace FlaxClient.CrashReporting
         /// <summary>
         /// Gets a string containing every exception in the hierarchy, each with the message and stack trace attached.
         /// </summary>
-        static string ExceptionHierarchyToString(Exception exception)
+        internal static string ExceptionHierarchyToString(Exception exception)
         {
             // Walks the InnerException chain: "Top-level Exception" first, then "Inner Exception
             // 1", "Inner Exception 2" and so on.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using FlaxClient.Utilities;
-using Ganss.XSS;
+using Ganss.Xss;
 
 namespace FlaxClient.Engine
 {
@@ -291,7 +291,7 @@ namespace FlaxClient.Engine
             }
             else
             {
-                info = new ProjectInfo();
+                info = new ProjectInfo { ProjectFolderPath = path };
             }
 
             info.Name = name;

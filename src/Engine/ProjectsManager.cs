@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using FlaxClient.Forms;
 using FlaxClient.Utilities;
 using Microsoft.VisualBasic.FileIO;
 using File = System.IO.File;

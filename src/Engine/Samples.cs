@@ -7,7 +7,7 @@ namespace FlaxClient.Engine
 {
     internal class Samples
     {
-        public static string DownloadUrl = "https://github.com/FlaxEngine/FlaxSamples/archive/master.zip";
+        public static string DownloadUrl = Environment.GetEnvironmentVariable("FLAX_SAMPLES_URL") ?? "https://github.com/FlaxEngine/FlaxSamples/archive/master.zip";
         public static string ZipRootPath = "FlaxSamples-master";
         public static string[] ProjectNames = { "BasicTemplate", "FirstPersonShooterTemplate", "GraphicsFeaturesTour", "MaterialsFeaturesTour", "PhysicsFeaturesTour", "ParticlesFeaturesTour", "ThirdPersonShooterTemplate" };
 

@@ -134,7 +134,7 @@ namespace FlaxClient.Engine
                 EngineGithub = null;
                 // Every call creates a new client, and it is never disposed here.
                 var client = new HttpClient();
-                client.BaseAddress = new Uri("https://api.github.com");
+                client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("FLAX_GITHUB_API_URL") ?? "https://api.github.com");
                 client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("AppName", "1.0"));
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 

@@ -66,11 +66,11 @@ namespace FlaxClient.UI
 
                 switch (package.Type)
                 {
-                    case PackageType.PackageProject:
+                    case PackageType.ProjectTemplate:
                         result += $"<a class=\"noselect\" onclick=\"packages.onCreateProject({index.ToString()})\">Create Project</a>";
                         break;
                     default:
-                        result += $"<a class=\"noselect\" onclick=\"packages.OnAddToProject({index.ToString()})\">Add To Project</a>";
+                        result += $"<a class=\"noselect\" onclick=\"packages.onAddToProject({index.ToString()})\">Add To Project</a>";
                         break;
                 }
 
@@ -102,7 +102,22 @@ namespace FlaxClient.UI
 
             public void OnAddToProject(int index)
             {
+                Tools.InvokeOnUiThreadIfRequired(_parent, OnAddToProjectSafe, index);
+            }
 
+            public void OnAddToProjectSafe(int index)
+            {
+                var package = PackagesManager.Instance.Packages[index];
+                var dialog = new System.Windows.Forms.OpenFileDialog();
+                dialog.Title = "Select Flax project to add " + package.Name + " to";
+                dialog.Multiselect = false;
+                dialog.CheckFileExists = true;
+                dialog.InitialDirectory = ProjectsManager.Instance.DefaultProjectFolder;
+                dialog.Filter = "Project files (*.flaxproj)|*.flaxproj|All files (*.*)|*.*";
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    package.Extract(System.IO.Path.GetDirectoryName(dialog.FileName));
+                }
             }
 
             public void OnRemoveLocalCache(int index)
