@@ -167,6 +167,7 @@ namespace FlaxClient.Engine
                 // OnVersionsChanged re-sorts the list, so the new entry's index is not kept, and
                 // it may pick this version as current if none is set.
                 OnVersionsChanged();
+                OnEngineVersionsUpdated();
                 SaveRegistry();
 
                 return ver;

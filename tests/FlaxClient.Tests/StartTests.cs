@@ -24,6 +24,22 @@ namespace FlaxClient.Tests
             Assert.Equal(new[] { "News", "Store", "Learn", "Community", "Engine", "Projects", "Library" }, _launcher.UI(() => _launcher.Window.Pages.Select(x => x.Text).ToArray()));
             Assert.IsType<NewsPage>(_launcher.UI(() => _launcher.Window.CurrentPage));
             Assert.True(_launcher.UI(() => _launcher.Window.MenuControl.Visible && _launcher.Window.StatusControl.Visible));
+            Assert.Equal(new[] { "Logger", "JobsManager", "LauncherUpdateManager", "VersionsManager", "ProjectsManager", "PackagesManager", "UserManager", "UpdateManager" }, FlaxModule.Modules.Select(x => x.GetType().Name));
+        }
+
+        [Fact]
+        public void ClosingTheWindowSavesTheRegistries()
+        {
+            var home = Temp.Folder("home");
+            var known = LauncherProcess.FindWindows("Flax Launcher");
+            using (var launcher = new LauncherProcess(_launcher.Server, home))
+            {
+                LauncherProcess.Close(LauncherProcess.WaitForNewWindow("Flax Launcher", known));
+                Assert.True(launcher.WaitForExit());
+                Assert.True(File.Exists(Path.Combine(launcher.CacheFolder, "Versions.txt")));
+                Assert.True(File.Exists(Path.Combine(launcher.CacheFolder, "Projects.txt")));
+                Assert.Contains("Log end.", File.ReadAllText(Path.Combine(launcher.CacheFolder, "Client.log")));
+            }
         }
     }
 }
