@@ -123,8 +123,15 @@ namespace FlaxClient.Tests
                 var seen = new System.Collections.Generic.List<string>();
                 int next = 0;
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                var time = Stopwatch.StartNew();
                 timer.Tick += (s, e) =>
                 {
+                    if (time.Elapsed.TotalSeconds > 60)
+                    {
+                        // A window that no answer fits: close it so the test fails instead of hanging
+                        foreach (var form in Application.OpenForms.Cast<Form>().Where(x => x != Window).ToArray())
+                            form.Close();
+                    }
                     foreach (var form in Application.OpenForms.Cast<Form>().ToArray())
                     {
                         if (next < answers.Length && form != Window && form.Visible && answers[next](form))
