@@ -206,7 +206,7 @@ namespace FlaxClient.Tests
         {
             return form =>
             {
-                var name = All(form).OfType<ComboBox>().LastOrDefault();
+                var name = All(form).OfType<ComboBox>().FirstOrDefault(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle != ComboBoxStyle.DropDownList);
                 if (name == null || !All(form).OfType<Button>().Any(x => x.Text.Replace("&", "") == "Open"))
                     return false;
                 name.Text = path;
