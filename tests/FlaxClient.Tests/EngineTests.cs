@@ -31,11 +31,13 @@ namespace FlaxClient.Tests
         /// <summary>
         /// Installs the server's build with the packages, as the install dialog does, and waits for its jobs.
         /// </summary>
-        internal EngineVersion Install(string version, params int[] packages)
+        private EngineVersion Install(string version, params int[] packages) => Install(_launcher, version, packages);
+
+        internal static EngineVersion Install(LauncherFixture launcher, string version, params int[] packages)
         {
             var info = UpdateManager.Instance.Versions.First(x => x.Version == version);
             var path = Path.Combine(Temp.Folder("engines"), "Flax_" + info.Name);
-            _launcher.UI(() => VersionsManager.Instance.InstallVersion(info, path, packages.ToList()));
+            launcher.UI(() => VersionsManager.Instance.InstallVersion(info, path, packages.ToList()));
             return WaitForVersion(path);
         }
 
@@ -45,10 +47,12 @@ namespace FlaxClient.Tests
             return VersionsManager.Instance.FindVersionByPath(path);
         }
 
-        internal void Remove(params EngineVersion[] versions)
+        private void Remove(params EngineVersion[] versions) => Remove(_launcher, versions);
+
+        internal static void Remove(LauncherFixture launcher, params EngineVersion[] versions)
         {
             foreach (var version in versions.Where(VersionsManager.Instance.Versions.Contains))
-                _launcher.UI(() => VersionsManager.Instance.UnlinkVersion(version));
+                launcher.UI(() => VersionsManager.Instance.UnlinkVersion(version));
         }
 
         [Fact]
