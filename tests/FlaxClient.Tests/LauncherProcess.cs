@@ -59,6 +59,17 @@ namespace FlaxClient.Tests
         }
 
         /// <summary>
+        /// Gets the window's place on the screen.
+        /// </summary>
+        public static System.Drawing.Point Geometry(long window)
+        {
+            var xdotool = Process.Start(new ProcessStartInfo("xdotool", $"getwindowgeometry --shell {window}") { UseShellExecute = false, RedirectStandardOutput = true });
+            var values = xdotool.StandardOutput.ReadToEnd().Split('\n').Where(x => x.Contains('=')).ToDictionary(x => x.Split('=')[0], x => int.Parse(x.Split('=')[1]));
+            xdotool.WaitForExit();
+            return new System.Drawing.Point(values["X"], values["Y"]);
+        }
+
+        /// <summary>
         /// Moves the pointer to the screen point and clicks.
         /// </summary>
         public static void Click(int x, int y)
