@@ -10,4 +10,6 @@ trap 'kill $! 2>/dev/null' EXIT
 export FLAX_BACKEND_URL=http://127.0.0.1:$port FLAX_FRONTEND_URL=http://127.0.0.1:$port/store
 export FLAX_GITHUB_API_URL=http://127.0.0.1:$port FLAX_SAMPLES_URL=http://127.0.0.1:$port/files/samples.zip MONO_IOMAP=all
 cd src/bin/Debug/net48
-if [ -z "$DISPLAY" ]; then xvfb-run -a -s "-screen 0 1600x900x24" mono FlaxClient.exe "$@"; else mono FlaxClient.exe "$@"; fi
+# A launcher that updated itself restarts as a new process: wait for it too
+run='mono FlaxClient.exe "$@"; while pgrep -f "$PWD/FlaxClient.exe" > /dev/null; do sleep 1; done'
+if [ -z "$DISPLAY" ]; then xvfb-run -a -s "-screen 0 1600x900x24" bash -c "$run" launcher "$@"; else bash -c "$run" launcher "$@"; fi
