@@ -6,7 +6,8 @@ cd "$(dirname "$0")"
 [ -f stubs/Backend/bin/Debug/net48/Backend.exe ] || dotnet build FlaxClient.slnx -nologo -v q
 port=${FLAX_STUB_PORT:-8585}
 mono stubs/Backend/bin/Debug/net48/Backend.exe "$port" > /dev/null &
-trap 'kill $! 2>/dev/null' EXIT
+backend=$!
+trap 'kill $backend 2>/dev/null' EXIT
 export FLAX_BACKEND_URL=http://127.0.0.1:$port FLAX_FRONTEND_URL=http://127.0.0.1:$port/store
 export FLAX_GITHUB_API_URL=http://127.0.0.1:$port FLAX_SAMPLES_URL=http://127.0.0.1:$port/files/samples.zip MONO_IOMAP=all
 cd src/bin/Debug/net48

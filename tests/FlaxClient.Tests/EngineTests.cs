@@ -187,6 +187,7 @@ namespace FlaxClient.Tests
             try
             {
                 var index = IndexOf(version);
+                Assert.Equal("1.5", Versions.Names[index]);
                 Assert.True(Versions.HasUpdate(index));
                 Assert.Contains($"versions.update({index})", Versions.GetOptions(index));
                 Assert.True(_launcher.UI(() => Page.HasNotification));
