@@ -138,6 +138,23 @@ namespace FlaxClient.Tests
         }
 
         [Fact]
+        public void ALauncherFarBehindAsksBeforeItShowsTheUpdateButton()
+        {
+            using (var server = new StubServer())
+            {
+                Directory.Move(Path.Combine(server.Data, "launcher", "33"), Path.Combine(server.Data, "launcher", "40"));
+                var known = LauncherProcess.FindWindows("Launcher update");
+                using (var launcher = new LauncherProcess(server, Temp.Folder("home"), string.Empty, CopyLauncher()))
+                {
+                    LauncherProcess.Close(LauncherProcess.WaitForNewWindow("Launcher update", known));
+                    var log = Path.Combine(launcher.CacheFolder, "Client.log");
+                    Wait.Until(() => File.ReadAllText(log).Contains("Client.NotifyUpdate"), "the update button");
+                    Assert.Contains("User skipped the update", File.ReadAllText(log));
+                }
+            }
+        }
+
+        [Fact]
         public void UnhandledExceptionWritesTheCrashReportAndEndsTheLauncher()
         {
             var home = HomeWithEngine("releases/1.5.6300/Editor");
