@@ -41,5 +41,23 @@ namespace FlaxClient.Tests
                 Assert.Contains("Log end.", File.ReadAllText(Path.Combine(launcher.CacheFolder, "Client.log")));
             }
         }
+
+        [Fact]
+        public void StartWithAnOldFormatProjectInTheListListsIt()
+        {
+            var home = Temp.Folder("home");
+            var project = Temp.Folder("old");
+            File.WriteAllText(Path.Combine(project, "Project.xml"), "<Project><Name>Old Game</Name><Version>1</Version></Project>");
+            Directory.CreateDirectory(Path.Combine(home, ".config", "Flax"));
+            File.WriteAllLines(Path.Combine(home, ".config", "Flax", "Projects.txt"), new[] { project }, System.Text.Encoding.Unicode);
+            var known = LauncherProcess.FindWindows("Flax Launcher");
+            using (var launcher = new LauncherProcess(_launcher.Server, home))
+            {
+                LauncherProcess.Close(LauncherProcess.WaitForNewWindow("Flax Launcher", known));
+                Assert.True(launcher.WaitForExit());
+                Assert.False(File.Exists(Path.Combine(launcher.CacheFolder, "FlaxCrashLog.txt")));
+                Assert.Contains(project, File.ReadAllLines(Path.Combine(launcher.CacheFolder, "Projects.txt"), System.Text.Encoding.Unicode));
+            }
+        }
     }
 }
