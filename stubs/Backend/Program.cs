@@ -6,6 +6,8 @@
 //  launcher/<number>/                the launcher builds; the highest number is the newest
 //  github/runs/<id>/run.json         a workflow run; its folders are the run's artifacts
 //  anything else                     GET /files/<folder>.zip serves the folder as a zip (samples.zip)
+// The frontend's pages under /store (news, store, community, login, the user's profile and logout)
+// all get one plain page: the sign-in service is not rebuilt, and its page script calls nothing.
 // Usage: Backend.exe [port] [data folder]
 using System;
 using System.Collections.Generic;
@@ -20,6 +22,8 @@ namespace Backend
 {
     static class Program
     {
+        const string FrontendPage = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Stand-in page</title></head><body><p>A stand-in for the launcher's web pages.</p></body></html>";
+
         static string _data;
         static string _root;
 
@@ -58,6 +62,8 @@ namespace Backend
                 Send(context, WorkflowRuns(int.TryParse(context.Request.QueryString["per_page"], out var count) ? count : 30).ToString());
             else if (path.StartsWith("/repos/FlaxEngine/FlaxEngine/actions/runs/") && path.EndsWith("/artifacts"))
                 Send(context, Artifacts(path.Split('/')[6]).ToString());
+            else if (path == "/store" || path.StartsWith("/store/"))
+                Send(context, Encoding.UTF8.GetBytes(FrontendPage), "text/html");
             else if (path.StartsWith("/files/") && path.EndsWith(".zip") && FindFolder(path.Substring(7, path.Length - 11)) is string folder)
                 Send(context, Zip(folder), "application/zip");
             else

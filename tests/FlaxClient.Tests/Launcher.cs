@@ -20,7 +20,8 @@ namespace FlaxClient.Tests
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string BackendExe = Path.GetFullPath(Path.Combine(Bin, "../../../../../stubs/Backend/bin/Debug/net48/Backend.exe"));
 
-        private readonly Process _process;
+        private readonly int _port;
+        private Process _process;
 
         public string Url { get; }
         public string Data { get; }
@@ -29,12 +30,20 @@ namespace FlaxClient.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Url = "http://127.0.0.1:" + port;
+            Url = "http://127.0.0.1:" + _port;
             Data = Temp.Folder("data");
             Temp.CopyFolder(Path.Combine(Path.GetDirectoryName(BackendExe), "data"), Data);
-            _process = Process.Start(new ProcessStartInfo("mono", $"\"{BackendExe}\" {port} \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the server's process (again, after Dispose stopped it) and waits for it to answer.
+        /// </summary>
+        public void Start()
+        {
+            _process = Process.Start(new ProcessStartInfo("mono", $"\"{BackendExe}\" {_port} \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             _process.OutputDataReceived += (s, e) => { };
             _process.BeginOutputReadLine();
             Wait.Until(() =>
@@ -67,6 +76,7 @@ namespace FlaxClient.Tests
             try
             {
                 _process.Kill();
+                _process.WaitForExit();
             }
             catch (InvalidOperationException)
             {

@@ -61,29 +61,48 @@ namespace FlaxClient.Tests
             Assert.False(_launcher.UI(() => _launcher.Window.GetPage<NewsPage>().HasNotification));
         }
 
-        [Fact]
-        public void LoginStripShowsTheLoginPageThatReturnsWhenTheStoreCantBeHad()
+        /// <summary>
+        /// Clicks the login strip and checks that the login page is shown and stays, waiting for its script.
+        /// </summary>
+        private void ShowLoginPage()
         {
             ClickLoginStrip();
-            Wait.Until(() => Log.Contains("Show login page") && Log.Contains("Login page error") && Log.Contains("Hide login page"), "the login page to fail and hide");
-            Assert.True(_launcher.UI(() => _launcher.Window.Controls.Contains(Menu) && !_launcher.Window.Controls.Contains(_launcher.Window.Login)));
+            Wait.Until(() => _launcher.UI(() => _launcher.Window.Controls.Contains(_launcher.Window.Login)), "the login page");
+            System.Threading.Thread.Sleep(2000);
+            Assert.True(_launcher.UI(() => _launcher.Window.Controls.Contains(_launcher.Window.Login) && !_launcher.Window.Controls.Contains(Menu)));
+        }
+
+        [Fact]
+        public void LoginPageThatFailsToLoadReturnsToThePages()
+        {
+            _launcher.Server.Dispose();
+            try
+            {
+                ClickLoginStrip();
+                Wait.Until(() => Log.Contains("Login page error") && _launcher.UI(() => _launcher.Window.Controls.Contains(Menu)), "the login page to fail and hide");
+            }
+            finally
+            {
+                _launcher.Server.Start();
+            }
+            Assert.False(_launcher.UI(() => _launcher.Window.Controls.Contains(_launcher.Window.Login)));
         }
 
         [Fact]
         public void LoginPageCallsLogInGiveTheUserAndTheirVersionsAndLogOut()
         {
             var window = _launcher.Window;
-            _launcher.UI(() => window.ShowLogin());
+            ShowLoginPage();
             Proxy.OnOffline();
             Assert.False(_launcher.UI(() => window.Controls.Contains(window.Login)));
 
-            _launcher.UI(() => window.ShowLogin());
+            ShowLoginPage();
+            Proxy.OnGetEngineInfo("{ \"username\": \"Ann\", \"versions\": [ { \"name\": \"1.6 (beta)\", \"version\": \"1.6.6330\", \"packages\": [] } ] }");
             Proxy.OnLogin();
             Assert.True(UserManager.Instance.IsLoggedIn);
             Assert.False(_launcher.UI(() => window.Controls.Contains(window.Login)));
             try
             {
-                Proxy.OnGetEngineInfo("{ \"username\": \"Ann\", \"versions\": [ { \"name\": \"1.6 (beta)\", \"version\": \"1.6.6330\", \"packages\": [] } ] }");
                 Assert.Equal("Ann", UpdateManager.Instance.EngineUser.Username);
                 Assert.Equal("1.6 (beta)", UpdateManager.Instance.NewestVersion.Name);
 
