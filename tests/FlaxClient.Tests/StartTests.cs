@@ -28,35 +28,25 @@ namespace FlaxClient.Tests
         }
 
         [Fact]
-        public void ClosingTheWindowSavesTheRegistries()
-        {
-            var home = Temp.Folder("home");
-            var known = LauncherProcess.FindWindows("Flax Launcher");
-            using (var launcher = new LauncherProcess(_launcher.Server, home))
-            {
-                LauncherProcess.Close(LauncherProcess.WaitForNewWindow("Flax Launcher", known));
-                Assert.True(launcher.WaitForExit());
-                Assert.True(File.Exists(Path.Combine(launcher.CacheFolder, "Versions.txt")));
-                Assert.True(File.Exists(Path.Combine(launcher.CacheFolder, "Projects.txt")));
-                Assert.Contains("Log end.", File.ReadAllText(Path.Combine(launcher.CacheFolder, "Client.log")));
-            }
-        }
-
-        [Fact]
-        public void StartWithAnOldFormatProjectInTheListListsIt()
+        public void StartWithAnOldFormatProjectInTheListAndClosingTheWindowSavesTheRegistries()
         {
             var home = Temp.Folder("home");
             var project = Temp.Folder("old");
             File.WriteAllText(Path.Combine(project, "Project.xml"), "<Project><Name>Old Game</Name><Version>1</Version></Project>");
+            var gone = Path.Combine(project, "Gone");
             Directory.CreateDirectory(Path.Combine(home, ".config", "Flax"));
-            File.WriteAllLines(Path.Combine(home, ".config", "Flax", "Projects.txt"), new[] { project }, System.Text.Encoding.Unicode);
+            File.WriteAllLines(Path.Combine(home, ".config", "Flax", "Projects.txt"), new[] { project, gone }, System.Text.Encoding.Unicode);
             var known = LauncherProcess.FindWindows("Flax Launcher");
             using (var launcher = new LauncherProcess(_launcher.Server, home))
             {
                 LauncherProcess.Close(LauncherProcess.WaitForNewWindow("Flax Launcher", known));
                 Assert.True(launcher.WaitForExit());
                 Assert.False(File.Exists(Path.Combine(launcher.CacheFolder, "FlaxCrashLog.txt")));
-                Assert.Contains(project, File.ReadAllLines(Path.Combine(launcher.CacheFolder, "Projects.txt"), System.Text.Encoding.Unicode));
+                Assert.True(File.Exists(Path.Combine(launcher.CacheFolder, "Versions.txt")));
+                var projects = File.ReadAllLines(Path.Combine(launcher.CacheFolder, "Projects.txt"), System.Text.Encoding.Unicode);
+                Assert.Contains(project, projects);
+                Assert.DoesNotContain(gone, projects);
+                Assert.Contains("Log end.", File.ReadAllText(Path.Combine(launcher.CacheFolder, "Client.log")));
             }
         }
     }
