@@ -105,7 +105,7 @@ namespace FlaxClient.UI
                 Tools.InvokeOnUiThreadIfRequired(_parent, OnAddToProjectSafe, index);
             }
 
-            public void OnAddToProjectSafe(int index)
+            private void OnAddToProjectSafe(int index)
             {
                 var package = PackagesManager.Instance.Packages[index];
                 var dialog = new System.Windows.Forms.OpenFileDialog();
