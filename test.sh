@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build FlaxClient.slnx -nologo -v q
 out=tests/FlaxClient.Tests/bin/Debug/net48
-rm -rf "${TMPDIR:-/tmp}/flax-tests" "${TMPDIR:-/tmp}"/flaxlauncher*
+rm -rf "${TMPDIR:-/tmp}/flax-tests" "${TMPDIR:-/tmp}"/flax-launcher-*
 export HOME=$(mktemp -d) MONO_IOMAP=all
 run=(mono "$out/xunit.console.exe" "$out/FlaxClient.Tests.dll" -noappdomain -parallel none -xml "$HOME/results.xml" "$@")
 status=0

@@ -26,20 +26,20 @@ namespace FlaxClient
         }
 
         /// <summary>
-        /// The path is everything after the first word that contains '-'. Example: -openProject
-        /// "C:\P\Game.flaxproj" gives C:\P.
+        /// The path is everything after the first word past the executable path that contains '-'.
+        /// Example: -openProject "C:\P\Game.flaxproj" gives C:\P.
         /// </summary>
         static Project OnProjectCmd(string cmdLine)
         {
-            // Skip the command switch
-            int index = cmdLine.IndexOf('-');
+            // Skip the executable path (quoted or up to the first space), then the command switch
+            int index = cmdLine.IndexOf('-', cmdLine.StartsWith("\"") ? cmdLine.IndexOf('"', 1) : cmdLine.IndexOf(' '));
             while (index < cmdLine.Length && cmdLine[index] != ' ')
                 index++;
 
             var path = cmdLine.Substring(index).Trim();
             if (path.StartsWith("\"") || path.StartsWith("'"))
                 path = path.Substring(1, path.Length - 2);
-            if (path.EndsWith(".flaxproj"))
+            if (path.EndsWith(".flaxproj", StringComparison.OrdinalIgnoreCase))
                 path = Path.GetDirectoryName(path);
 
             // No main window or module startup happens on this path, so the managers it needs are

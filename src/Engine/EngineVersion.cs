@@ -192,7 +192,7 @@ namespace FlaxClient.Engine
         /// <summary>
         /// Gets true if engine is running.
         /// </summary>
-        public bool IsRunning => _process != null && !_process.HasExited;
+        public bool IsRunning => _process?.HasExited == false;
 
         /// <summary>
         /// Gets the engine executable file path.
@@ -395,6 +395,7 @@ namespace FlaxClient.Engine
                 {
                     MessageBox.Show("Failed to generate scripts project files.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                p.Close();
                 return;
             }
             p.Close();
@@ -584,11 +585,13 @@ namespace FlaxClient.Engine
 
             Logger.Instance.Write("Open project '{0}' with engine {1}", projectPath, Version);
 
-            // Focus the window of the last opened project if it's still active
-            if (IsRunning && _lastOpenedProject == projectPath && _process != null)
+            // Focus the window of the last opened project if it's still active, instead of starting another editor
+            var process = _process;
+            if (IsRunning && _lastOpenedProject == projectPath && process != null)
             {
                 // Focus instance window
-                Tools.SetForegroundWindow(_process.MainWindowHandle);
+                Tools.SetForegroundWindow(process.MainWindowHandle);
+                return;
             }
 
             var exePath = ExecutablePath;

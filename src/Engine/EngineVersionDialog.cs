@@ -290,7 +290,7 @@ namespace FlaxClient.Engine
                 versions = toInstall.ToArray();
             }
             
-            var dlg = new EngineVersionDialog(version, versions);
+            using var dlg = new EngineVersionDialog(version, versions);
             dlg.ShowDialog(parentWindow);
 		}
 

@@ -56,11 +56,13 @@ namespace FlaxClient.Engine
                 Job job;
                 lock (_locker)
                 {
-                    // An empty queue ends the thread. A later Run or RunSequence starts a new one
-                    // once _workerThread is cleared.
+                    // An empty queue ends the thread. _workerThread is cleared under the same lock
+                    // that Run and RunSequence enqueue with, so a job queued after this check starts
+                    // a new worker.
                     if (_jobs.Count == 0)
                     {
                         Logger.Instance.Write("No more jobs. Stopping worker thread.");
+                        _workerThread = null;
                         break;
                     }
                     _activeJob = job = _jobs.Dequeue();
@@ -80,8 +82,6 @@ namespace FlaxClient.Engine
 
                 Thread.Sleep(10);
             }
-            // Clearing this lets StartWorker create a new thread.
-            _workerThread = null;
         }
 
         private void OnJobProgress(float progress)

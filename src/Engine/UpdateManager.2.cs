@@ -23,6 +23,7 @@ namespace FlaxClient.Engine
         /// mutated, so readers holding the old array still see a consistent list.
         /// </summary>
         private VersionInfo[] _versions = new VersionInfo[0]; // Sorted
+        private readonly object _versionsLocker = new object();
 
         public static UpdateManager Instance => _instance;
 
@@ -240,21 +241,25 @@ namespace FlaxClient.Engine
         }
 
         /// <summary>
-        /// This can be called at the same time from several background tasks, and it reads all
-        /// three sources without a lock.
+        /// This can be called at the same time from several background tasks. Each merge reads the
+        /// three sources and publishes the result under one lock, so a merge of older values
+        /// never replaces a newer one.
         /// </summary>
         private void UpdateEngineVersions()
         {
-            // Merge builds from various sources and sorts
-            List<VersionInfo> versions = new List<VersionInfo>();
-            // There is no de-duplication, so the same build from the user and public lists appears
-            // twice.
-            versions.AddRange(EngineUser.Versions);
-            versions.AddRange(EnginePublic.Versions);
-            if (EngineGithub != null)
-                versions.Add(EngineGithub);
-            versions.Sort();
-            _versions = versions.ToArray();
+            lock (_versionsLocker)
+            {
+                // Merge builds from various sources and sorts
+                List<VersionInfo> versions = new List<VersionInfo>();
+                // There is no de-duplication, so the same build from the user and public lists appears
+                // twice.
+                versions.AddRange(EngineUser.Versions);
+                versions.AddRange(EnginePublic.Versions);
+                if (EngineGithub != null)
+                    versions.Add(EngineGithub);
+                versions.Sort();
+                _versions = versions.ToArray();
+            }
 
             // Send event
             try
@@ -279,14 +284,14 @@ namespace FlaxClient.Engine
         }
 
         /// <summary>
-        /// Only the user data is cleared here. The merged list keeps the user's versions until the
-        /// next merge, because this handler does not call UpdateEngineVersions.
+        /// Clears the user data and merges the versions again, so the user's builds leave the list.
         /// </summary>
         private void OnUserLogout()
         {
             // Clear user provided data
             Logger.Instance.Write("Engine packages data clear on user logout");
             EngineUser = new EngineInfoUser();
+            UpdateEngineVersions();
 
             // Send event
             try

@@ -27,14 +27,13 @@ namespace FlaxClient.Engine
         public event Action UserLogout;
 
         /// <summary>
-        /// Calling this while already logged in acts as a logout toggle. It returns without raising
-        /// UserLogin.
+        /// Calling this while already logged in (a repeated or refreshed login) keeps the session. It
+        /// returns without raising UserLogin.
         /// </summary>
         public void OnLogin()
         {
             if (_isLoggedIn)
             {
-                OnLogout();
                 return;
             }
             Logger.Instance.Write("User logged in");

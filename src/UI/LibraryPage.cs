@@ -108,7 +108,7 @@ namespace FlaxClient.UI
             private void OnAddToProjectSafe(int index)
             {
                 var package = PackagesManager.Instance.Packages[index];
-                var dialog = new System.Windows.Forms.OpenFileDialog();
+                using var dialog = new System.Windows.Forms.OpenFileDialog();
                 dialog.Title = "Select Flax project to add " + package.Name + " to";
                 dialog.Multiselect = false;
                 dialog.CheckFileExists = true;

@@ -38,12 +38,12 @@ namespace FlaxClient.UI
 
         /// <summary>
         /// A navigation to a local .flaxproj sends the page back to projects.html and passes the
-        /// project's folder to CheckProject. Here the extension match is case-sensitive.
+        /// project's folder to CheckProject. The extension match ignores case, as the drag handler's does.
         /// </summary>
         private void OnAddressChanged(object sender, AddressChangedEventArgs e)
         {
             Uri uri = new Uri(e.Address);
-            if (uri.IsFile && uri.LocalPath.EndsWith(".flaxproj"))
+            if (uri.IsFile && uri.LocalPath.EndsWith(".flaxproj", StringComparison.OrdinalIgnoreCase))
             {
                 OpenPage(GetLocalPageUrl("projects.html"));
                 ProjectsManager.Instance.CheckProject(Path.GetDirectoryName(uri.LocalPath));
@@ -198,7 +198,7 @@ namespace FlaxClient.UI
             private void AddProjectSafe()
             {
                 // A modal dialog, which is why AddProject marshals to the UI thread first.
-                var dialog = new System.Windows.Forms.OpenFileDialog();
+                using var dialog = new System.Windows.Forms.OpenFileDialog();
                 dialog.Title = "Select Flax project to add";
                 dialog.Multiselect = false;
                 dialog.CheckFileExists = true;

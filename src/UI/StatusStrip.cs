@@ -42,6 +42,7 @@ namespace FlaxClient.UI
         private void OnJobStart(Job job)
         {
             _status = job.Name;
+            _progress = 0;
             // Job events can come from worker threads. Invoke waits for the UI thread, and the
             // taskbar call needs Parent's window handle.
             Invoke(new MethodInvoker(() => TaskbarManager.Instance.SetProgressState(TaskbarProgressBarState.Normal, this.Parent.Handle)));

@@ -293,6 +293,17 @@ namespace FlaxClient.Utilities
         }
 
         /// <summary>
+        /// Reads count bytes into the array, calling Read again while the stream (a network one, for
+        /// example) returns fewer bytes. Only the end of the stream leaves the rest unread.
+        /// </summary>
+        private static void ReadAll(this Stream fs, byte[] arr, int count)
+        {
+            int read = 0, last;
+            while (read < count && (last = fs.Read(arr, read, count - read)) > 0)
+                read += last;
+        }
+
+        /// <summary>
         /// Reads string value from the input stream.
         /// </summary>
         /// <param name="fs"></param>
@@ -304,7 +315,7 @@ namespace FlaxClient.Utilities
             if (length == 0)
                 return string.Empty;
             byte[] arr = new byte[length];
-            fs.Read(arr, 0, arr.Length);
+            fs.ReadAll(arr, arr.Length);
             return Encoding.UTF8.GetString(arr);
         }
 
@@ -320,7 +331,7 @@ namespace FlaxClient.Utilities
             if (length <= 0)
                 return string.Empty;
             byte[] arr = new byte[length];
-            fs.Read(arr, 0, arr.Length);
+            fs.ReadAll(arr, arr.Length);
             // Undoes the shift from WriteUTF8(data, offset); the offset must match or the bytes
             // decode as different text.
             for (int i = 0; i < length; i++)
@@ -347,7 +358,7 @@ namespace FlaxClient.Utilities
         public static Int16 ReadShort(this Stream fs)
         {
             byte[] arr = new byte[2];
-            fs.Read(arr, 0, 2);
+            fs.ReadAll(arr, 2);
             return BitConverter.ToInt16(arr, 0);
         }
 
@@ -359,7 +370,7 @@ namespace FlaxClient.Utilities
         public static UInt16 ReadUShort(this Stream fs)
         {
             byte[] arr = new byte[2];
-            fs.Read(arr, 0, 2);
+            fs.ReadAll(arr, 2);
             return BitConverter.ToUInt16(arr, 0);
         }
 
@@ -371,7 +382,7 @@ namespace FlaxClient.Utilities
         public static Int32 ReadInt(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.Read(arr, 0, 4);
+            fs.ReadAll(arr, 4);
             return BitConverter.ToInt32(arr, 0);
         }
 
@@ -383,7 +394,7 @@ namespace FlaxClient.Utilities
         public static UInt32 ReadUInt(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.Read(arr, 0, 4);
+            fs.ReadAll(arr, 4);
             return BitConverter.ToUInt32(arr, 0);
         }
 
@@ -395,7 +406,7 @@ namespace FlaxClient.Utilities
         public static UInt64 ReadULong(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.Read(arr, 0, 8);
+            fs.ReadAll(arr, 8);
             return BitConverter.ToUInt64(arr, 0);
         }
 
@@ -407,7 +418,7 @@ namespace FlaxClient.Utilities
         public static Int64 ReadLong(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.Read(arr, 0, 8);
+            fs.ReadAll(arr, 8);
             return BitConverter.ToInt64(arr, 0);
         }
 
@@ -419,7 +430,7 @@ namespace FlaxClient.Utilities
         public static unsafe float ReadFloat(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.Read(arr, 0, 4);
+            fs.ReadAll(arr, 4);
             // Reinterprets the four bytes in native order, the layout BitConverter.GetBytes(float)
             // produces.
             fixed (byte* arrb = arr)
@@ -440,7 +451,7 @@ namespace FlaxClient.Utilities
             byte[] arr = new byte[4];
             for (var i = 0; i < size; i++)
             {
-                fs.Read(arr, 0, 4);
+                fs.ReadAll(arr, 4);
                 fixed (byte* arrb = arr)
                     result[i] = *((float*)arrb);
             }
@@ -455,7 +466,7 @@ namespace FlaxClient.Utilities
         public static double ReadDouble(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.Read(arr, 0, 8);
+            fs.ReadAll(arr, 8);
             return BitConverter.ToDouble(arr, 0);
         }
 
@@ -467,7 +478,7 @@ namespace FlaxClient.Utilities
         public static DateTime ReadDateTime(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.Read(arr, 0, 8);
+            fs.ReadAll(arr, 8);
             return DateTime.FromBinary(BitConverter.ToInt64(arr, 0));
         }
 
@@ -479,7 +490,7 @@ namespace FlaxClient.Utilities
         public static Guid ReadGuid(this Stream fs)
         {
             byte[] arr = new byte[16];
-            fs.Read(arr, 0, 16);
+            fs.ReadAll(arr, 16);
             return new Guid(arr);
         }
 
@@ -499,7 +510,7 @@ namespace FlaxClient.Utilities
                 for (int i = 0; i < size; i++)
                 {
                     byte[] arr = new byte[16];
-                    fs.Read(arr, 0, 16);
+                    fs.ReadAll(arr, 16);
                     value[i] = new Guid(arr);
                 }
             }

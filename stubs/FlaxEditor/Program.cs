@@ -1,9 +1,10 @@
 // Stand-in for the engine's editor (FlaxEditor.exe) and its build tool (Flax.Build.exe, the same
 // program under that name): the engine is a host program, which is not rebuilt here. It does what
-// the launcher relies on and exits at once:
+// the launcher relies on and exits:
 //  -project '<path>'                 writes <path>/Cache/version (major, minor, build of this file's
 //                                    version, three little-endian Int32) and records its arguments in
-//                                    <path>/Cache/EditorArgs.txt;
+//                                    <path>/Cache/EditorArgs.txt, then stays running for
+//                                    FLAX_EDITOR_SECONDS seconds (none when unset), as an open editor;
 //  -project '<path>' -genProjectFiles  (editor) or -genproject ... -logfile=<file> (build tool, in the
 //                                    project folder): writes a scripts project file into the project
 //                                    and a log; exits with 1 when the folder holds no .flaxproj.
@@ -42,6 +43,7 @@ namespace FlaxEditor
             }
             File.WriteAllText(Path.Combine(cache, "EditorArgs.txt"), string.Join(" ", args));
             Console.WriteLine("Flax Editor {0} - '{1}'", version.FileVersion, project);
+            System.Threading.Thread.Sleep(int.TryParse(Environment.GetEnvironmentVariable("FLAX_EDITOR_SECONDS"), out var seconds) ? seconds * 1000 : 0);
             return 0;
         }
 

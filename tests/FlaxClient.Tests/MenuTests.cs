@@ -101,6 +101,8 @@ namespace FlaxClient.Tests
             Proxy.OnLogin();
             Assert.True(UserManager.Instance.IsLoggedIn);
             Assert.False(_launcher.UI(() => window.Controls.Contains(window.Login)));
+            Proxy.OnLogin();
+            Assert.True(UserManager.Instance.IsLoggedIn);
             try
             {
                 Assert.Equal("Ann", UpdateManager.Instance.EngineUser.Username);
@@ -132,6 +134,7 @@ namespace FlaxClient.Tests
             }
             Assert.False(UserManager.Instance.IsLoggedIn);
             Assert.Equal(string.Empty, UpdateManager.Instance.EngineUser.Username);
+            Assert.DoesNotContain(UpdateManager.Instance.Versions, x => x.Name == "1.6 (beta)");
         }
     }
 }

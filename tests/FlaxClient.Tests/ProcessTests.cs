@@ -24,7 +24,7 @@ namespace FlaxClient.Tests
         /// </summary>
         private static string CopyLauncher()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "flaxlauncher" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "flax-launcher-" + Guid.NewGuid().ToString("N"));
             Temp.CopyFolder(Path.GetFullPath(Path.Combine(StubServer.Bin, "../../../../../src/bin/Debug/net48")), folder);
             return Path.Combine(folder, "FlaxClient.exe");
         }

@@ -342,6 +342,17 @@ namespace FlaxClient.Tests
             Assert.Empty(stream.ReadGuids());
             Assert.Equal(15000000L, stream.ReadLong());
             Assert.Equal("text", stream.ReadText(100));
+
+            // A stream that gives a few bytes per read, as a network one may
+            var trickle = new TrickleStream(stream.ToArray());
+            Assert.Equal("zażółć", trickle.ReadStringUTF8());
+            Assert.Equal("shifted é", trickle.ReadStringUTF8(10));
+        }
+
+        private sealed class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] bytes) : base(bytes) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 3));
         }
 
         private static XmlElement Xml(string xml)
