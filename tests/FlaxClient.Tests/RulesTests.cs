@@ -282,6 +282,10 @@ namespace FlaxClient.Tests
             Assert.Equal("custom", loaded.EngineNickname);
             Assert.Equal(3, loaded.DefaultSceneSpawn.Position.Z);
             Assert.Equal(folder, loaded.ProjectFolderPath);
+
+            // A project created in a folder with no project file gets one named after it
+            var created = Project.Create(Temp.Folder("bare"), "Bare");
+            Assert.True(File.Exists(Path.Combine(created.Info.ProjectFolderPath, "Bare.flaxproj")));
         }
 
         [Fact]
