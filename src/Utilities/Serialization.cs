@@ -293,13 +293,13 @@ namespace FlaxClient.Utilities
         }
 
         /// <summary>
-        /// Reads count bytes into the array, calling Read again while the stream (a network one, for
-        /// example) returns fewer bytes. Only the end of the stream leaves the rest unread.
+        /// Fills the array, calling Read again while the stream (a network one, for example) returns
+        /// fewer bytes. Only the end of the stream leaves the rest unread.
         /// </summary>
-        private static void ReadAll(this Stream fs, byte[] arr, int count)
+        private static void ReadAll(this Stream fs, byte[] arr)
         {
             int read = 0, last;
-            while (read < count && (last = fs.Read(arr, read, count - read)) > 0)
+            while (read < arr.Length && (last = fs.Read(arr, read, arr.Length - read)) > 0)
                 read += last;
         }
 
@@ -315,7 +315,7 @@ namespace FlaxClient.Utilities
             if (length == 0)
                 return string.Empty;
             byte[] arr = new byte[length];
-            fs.ReadAll(arr, arr.Length);
+            fs.ReadAll(arr);
             return Encoding.UTF8.GetString(arr);
         }
 
@@ -331,7 +331,7 @@ namespace FlaxClient.Utilities
             if (length <= 0)
                 return string.Empty;
             byte[] arr = new byte[length];
-            fs.ReadAll(arr, arr.Length);
+            fs.ReadAll(arr);
             // Undoes the shift from WriteUTF8(data, offset); the offset must match or the bytes
             // decode as different text.
             for (int i = 0; i < length; i++)
@@ -358,7 +358,7 @@ namespace FlaxClient.Utilities
         public static Int16 ReadShort(this Stream fs)
         {
             byte[] arr = new byte[2];
-            fs.ReadAll(arr, 2);
+            fs.ReadAll(arr);
             return BitConverter.ToInt16(arr, 0);
         }
 
@@ -370,7 +370,7 @@ namespace FlaxClient.Utilities
         public static UInt16 ReadUShort(this Stream fs)
         {
             byte[] arr = new byte[2];
-            fs.ReadAll(arr, 2);
+            fs.ReadAll(arr);
             return BitConverter.ToUInt16(arr, 0);
         }
 
@@ -382,7 +382,7 @@ namespace FlaxClient.Utilities
         public static Int32 ReadInt(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.ReadAll(arr, 4);
+            fs.ReadAll(arr);
             return BitConverter.ToInt32(arr, 0);
         }
 
@@ -394,7 +394,7 @@ namespace FlaxClient.Utilities
         public static UInt32 ReadUInt(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.ReadAll(arr, 4);
+            fs.ReadAll(arr);
             return BitConverter.ToUInt32(arr, 0);
         }
 
@@ -406,7 +406,7 @@ namespace FlaxClient.Utilities
         public static UInt64 ReadULong(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.ReadAll(arr, 8);
+            fs.ReadAll(arr);
             return BitConverter.ToUInt64(arr, 0);
         }
 
@@ -418,7 +418,7 @@ namespace FlaxClient.Utilities
         public static Int64 ReadLong(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.ReadAll(arr, 8);
+            fs.ReadAll(arr);
             return BitConverter.ToInt64(arr, 0);
         }
 
@@ -430,7 +430,7 @@ namespace FlaxClient.Utilities
         public static unsafe float ReadFloat(this Stream fs)
         {
             byte[] arr = new byte[4];
-            fs.ReadAll(arr, 4);
+            fs.ReadAll(arr);
             // Reinterprets the four bytes in native order, the layout BitConverter.GetBytes(float)
             // produces.
             fixed (byte* arrb = arr)
@@ -451,7 +451,7 @@ namespace FlaxClient.Utilities
             byte[] arr = new byte[4];
             for (var i = 0; i < size; i++)
             {
-                fs.ReadAll(arr, 4);
+                fs.ReadAll(arr);
                 fixed (byte* arrb = arr)
                     result[i] = *((float*)arrb);
             }
@@ -466,7 +466,7 @@ namespace FlaxClient.Utilities
         public static double ReadDouble(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.ReadAll(arr, 8);
+            fs.ReadAll(arr);
             return BitConverter.ToDouble(arr, 0);
         }
 
@@ -478,7 +478,7 @@ namespace FlaxClient.Utilities
         public static DateTime ReadDateTime(this Stream fs)
         {
             byte[] arr = new byte[8];
-            fs.ReadAll(arr, 8);
+            fs.ReadAll(arr);
             return DateTime.FromBinary(BitConverter.ToInt64(arr, 0));
         }
 
@@ -490,7 +490,7 @@ namespace FlaxClient.Utilities
         public static Guid ReadGuid(this Stream fs)
         {
             byte[] arr = new byte[16];
-            fs.ReadAll(arr, 16);
+            fs.ReadAll(arr);
             return new Guid(arr);
         }
 
@@ -510,7 +510,7 @@ namespace FlaxClient.Utilities
                 for (int i = 0; i < size; i++)
                 {
                     byte[] arr = new byte[16];
-                    fs.ReadAll(arr, 16);
+                    fs.ReadAll(arr);
                     value[i] = new Guid(arr);
                 }
             }
