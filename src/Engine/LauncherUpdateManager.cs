@@ -57,12 +57,12 @@ namespace FlaxClient.Engine
             var info = UpdateManager.Instance.EnginePublic.Launcher;
             Utilities.Logger.Instance.Write("Newest launcher version: {0}", info.Version);
 
-            if (info.Version <= 32)
+            if (info.Version <= Constants.Version)
                 return;
 
             // Notifying update
             Utilities.Logger.Instance.Write("Launcher update is ready. Showing the notification.");
-            int versionsDelta = info.Version - 32;
+            int versionsDelta = info.Version - Constants.Version;
             if (versionsDelta > 4)
             {
                 if (MessageBox.Show("Flax Launcher update is available. Do you want to install it now?", "Launcher update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
