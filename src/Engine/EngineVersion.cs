@@ -642,8 +642,8 @@ namespace FlaxClient.Engine
             if (fileInfo.FileBuildPart <= 0)
                 return new Version(fileInfo.FileMajorPart, fileInfo.FileMinorPart);
             var split = fileInfo.FileVersion.Split('.');
-            if (split.Length == 4 && int.TryParse(split[3], out int length) && length > 0)
-                return new Version(fileInfo.FileMajorPart, fileInfo.FileMinorPart, fileInfo.FileBuildPart, length);
+            if (split.Length == 4 && int.TryParse(split[3], out int revision) && revision > 0)
+                return new Version(fileInfo.FileMajorPart, fileInfo.FileMinorPart, fileInfo.FileBuildPart, revision);
             return new Version(fileInfo.FileMajorPart, fileInfo.FileMinorPart, fileInfo.FileBuildPart);
         }
     }
