@@ -55,8 +55,8 @@ namespace FlaxClient
             Logger.Instance.Write("Registering file extensions association");
             // These log lines repeat FileExtension and ProgID by hand and must be kept in step
             // with them.
-            Logger.Instance.Write("Extensions: .flaxproj");
-            Logger.Instance.Write("ID: Flax.ProjectFile");
+            Logger.Instance.Write("Extensions: " + FileExtension);
+            Logger.Instance.Write("ID: " + ProgID);
 
             // Without admin rights, the launcher restarts itself elevated with
             // -registerFileExtensions and waits for that process to exit. Either way, the registry
