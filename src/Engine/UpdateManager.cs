@@ -49,8 +49,8 @@ namespace FlaxClient.Engine
             {
                 var sw = Stopwatch.StartNew();
                 var response = Tools.Get(Constants.BackendUrl + "/launcher/engine");
-                // An empty or failed response leaves the previous public info in place, but the
-                // merge and the listener events below still run.
+                // An empty or failed response leaves the previous public info in place and returns
+                // here, with no merge and no listener event.
                 if (string.IsNullOrEmpty(response))
                 {
                     Logger.Instance.Write("Failed to get the engine public updated info.");
@@ -72,7 +72,7 @@ namespace FlaxClient.Engine
                 Logger.Instance.Write(ex, "Failed to check for public engine updates.");
             }
 
-            // Runs after both the success and the failure path so listeners always get a current
+            // Runs after a parsed response and after an exception, so listeners get a current
             // merged list.
             UpdateEngineVersions();
 
